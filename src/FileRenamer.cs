@@ -79,7 +79,7 @@ namespace File_Processor
             if (proposedValidDate != "1900-01-01 00.00.00")
             {
                 string newFileName = proposedValidDate + pieces_extension;
-                string proposed_new_path = Path.GetDirectoryName(new_file_path) + "\\" + newFileName;
+                string proposed_new_path = Path.GetDirectoryName(new_file_path) + Path.DirectorySeparatorChar + newFileName;
 
 
                 // Skips names that already start with the computed date.
@@ -91,7 +91,7 @@ namespace File_Processor
                     {
                         original_file_counter++;
                         newFileName = proposedValidDate + "." + original_file_counter + pieces_extension;
-                        proposed_new_path = Path.GetDirectoryName(new_file_path) + "\\" + newFileName;
+                        proposed_new_path = Path.GetDirectoryName(new_file_path) + Path.DirectorySeparatorChar + newFileName;
                     }
                     if (pieces_name != newFileName)
                     {

@@ -61,10 +61,11 @@ namespace File_Processor
                     {
                         if (ResizeMethod == "crop-center")
                         {
-                            // A negative offset shifts the drawn image up so its middle lands in
-                            // the box; e.g. TempHeight 400 and newHeight 300 give myY -50.
+                            // A negative offset shifts the image, drawn at its scaled size, up so
+                            // its middle lands in the box; e.g. TempHeight 400 and newHeight 300
+                            // give myY -50.
                             int myY = -((TempHeight - newHeight) / 2);
-                            int myHeight = TempHeight - myY / 2;
+                            int myHeight = TempHeight;
                             CropBox = new System.Drawing.Rectangle(0, myY, newWidth, myHeight);
 
                         }
@@ -80,7 +81,7 @@ namespace File_Processor
                         if (ResizeMethod == "crop-center")
                         {
                             int myX = -((TempWidth - newWidth) / 2);
-                            int myWidth = TempWidth - myX / 2;
+                            int myWidth = TempWidth;
                             CropBox = new System.Drawing.Rectangle(myX, 0, myWidth, newHeight);
                         }
                         if (ResizeMethod == "crop")

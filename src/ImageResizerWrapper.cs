@@ -44,11 +44,11 @@ namespace File_Processor
                 {
                     // Output is mirrored under -out_path by cutting the -path prefix off each
                     // file's directory, so this relies on files lying under -path.
-                    out_path = args[i + 1] + "\\";
+                    out_path = args[i + 1] + Path.DirectorySeparatorChar;
                 }
                 else if (args[i].Equals("-out_folder") && args.Length > i + 1)
                 {
-                    out_folder = "\\" + args[i + 1] + "\\";
+                    out_folder = Path.DirectorySeparatorChar + args[i + 1] + Path.DirectorySeparatorChar;
                 }
                 else if (args[i].Equals("-out_overwrite"))
                 {
@@ -62,7 +62,7 @@ namespace File_Processor
         {
             // Default target is a "resized" subfolder beside the file; -out_folder takes
             // precedence over -out_path.
-            string t_save = file.Directory + "\\resized\\";
+            string t_save = Path.Combine(file.DirectoryName, "resized") + Path.DirectorySeparatorChar;
             bool save_file = true;
             if (!String.IsNullOrEmpty(out_folder))
             {
@@ -70,7 +70,7 @@ namespace File_Processor
             }
             else if (!String.IsNullOrEmpty(out_path))
             {
-                t_save = out_path + file.Directory.ToString().Substring(path.Length) + "\\";
+                t_save = out_path + file.Directory.ToString().Substring(path.Length) + Path.DirectorySeparatorChar;
             }
 
              // Existing outputs are kept unless -out_overwrite is given.

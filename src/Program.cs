@@ -131,6 +131,8 @@ namespace File_Processor
         {
             DirectoryInfo files = new DirectoryInfo(path);
             FileInfo[] file = files.GetFiles();
+            // Listed before the files are processed, so folders the operation creates are not walked.
+            DirectoryInfo[] folders = files.GetDirectories();
             Console.WriteLine("Processing Folder: " + path);
             Console.WriteLine(file.Length + " files");
             Console.WriteLine("~~~ ~~~ ~~~ \n");
@@ -145,7 +147,7 @@ namespace File_Processor
             // Subfolders are walked depth-first after the folder's own files.
             if (subfolders)
             {
-                foreach (DirectoryInfo dInfo in files.GetDirectories())
+                foreach (DirectoryInfo dInfo in folders)
                 {
                     ProcessFolder(dInfo.FullName, subfolders, process, args);
                 }

@@ -160,7 +160,6 @@ namespace File_Processor
 
                     s3Client.PutObject(request);
                     Console.WriteLine("Put Complete");
-                    s3Client.Dispose();
                     return true;
 
 
