@@ -62,7 +62,7 @@ namespace File_Processor
         {
             // Default target is a "resized" subfolder beside the file; -out_folder takes
             // precedence over -out_path.
-            string t_save = Path.Combine(file.DirectoryName, "resized") + Path.DirectorySeparatorChar;
+            string t_save = file.DirectoryName + Path.DirectorySeparatorChar + "resized" + Path.DirectorySeparatorChar;
             bool save_file = true;
             if (!String.IsNullOrEmpty(out_folder))
             {
