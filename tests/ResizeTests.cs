@@ -74,14 +74,12 @@ namespace File_Processor.Tests
         public void CropCenterKeepsTheMiddle(int width, int height, bool vertical)
         {
             string folder = Exe.TempFolder();
-            string source = SaveImage(Path.Combine(folder, "line.jpg"), width, height, Color.White);
-            using (var image = new Bitmap(source))
+            using (var image = new Bitmap(width, height))
+            using (Graphics g = Graphics.FromImage(image))
             {
-                using (Graphics g = Graphics.FromImage(image))
-                {
-                    // A 4-pixel black line through the middle of the long side.
-                    g.FillRectangle(Brushes.Black, vertical ? width / 2 - 2 : 0, vertical ? 0 : height / 2 - 2, vertical ? 4 : width, vertical ? height : 4);
-                }
+                g.Clear(Color.White);
+                // A 4-pixel black line through the middle of the long side.
+                g.FillRectangle(Brushes.Black, vertical ? width / 2 - 2 : 0, vertical ? 0 : height / 2 - 2, vertical ? 4 : width, vertical ? height : 4);
                 image.Save(Path.Combine(folder, "lined.jpg"), ImageFormat.Jpeg);
             }
             string result = Path.Combine(folder, "out.jpg");
@@ -140,10 +138,10 @@ namespace File_Processor.Tests
             ImageResizer.ResizeImage(source, Path.Combine(folder, "centre.jpg"), 400, 300, "fit", null, mark, "Center");
 
             // At its own size in the corner: 40x20.
-            Assert.Equal(0, DarkPixels(Path.Combine(folder, "corner.jpg"), 2, 2, 38, 18) - 36 * 16);
+            Assert.Equal(36 * 16, DarkPixels(Path.Combine(folder, "corner.jpg"), 2, 2, 38, 18));
             Assert.Equal(0, DarkPixels(Path.Combine(folder, "corner.jpg"), 42, 22));
             // Centred at 90% of the width: 360x180 from (20, 60).
-            Assert.Equal(0, DarkPixels(Path.Combine(folder, "centre.jpg"), 22, 62, 378, 238) - 356 * 176);
+            Assert.Equal(356 * 176, DarkPixels(Path.Combine(folder, "centre.jpg"), 22, 62, 378, 238));
             Assert.Equal(0, DarkPixels(Path.Combine(folder, "centre.jpg"), 0, 0, 400, 58));
             Assert.Equal(0, DarkPixels(Path.Combine(folder, "centre.jpg"), 0, 0, 18, 300));
         }
