@@ -43,10 +43,10 @@ namespace File_Processor.Tests
             Exe.Run(folder, "-path", folder, "-resize", "-width", "200", "-out_folder", "small");
             AssertJpeg(Path.Combine(folder, "small", "a.jpg"), 200, 150);
 
-            string output = Exe.TempFolder();
-            Exe.Run(folder, "-path", folder, "-subfolders", "-resize", "-height", "30", "-method", "crop", "-out_path", output);
-            AssertJpeg(Path.Combine(output, "a.jpg"), 40, 30);
-            AssertJpeg(Path.Combine(output, "sub", "b.jpg"), 40, 30);
+            string outPath = Exe.TempFolder();
+            Exe.Run(folder, "-path", folder, "-subfolders", "-resize", "-height", "30", "-method", "crop", "-out_path", outPath);
+            AssertJpeg(Path.Combine(outPath, "a.jpg"), 40, 30);
+            AssertJpeg(Path.Combine(outPath, "sub", "b.jpg"), 40, 30);
         }
 
         [Fact]
@@ -89,11 +89,11 @@ namespace File_Processor.Tests
             using (var image = new Bitmap(result))
             {
                 int darkest = 0;
+                float least = 1;
                 for (int i = 0; i < 100; i++)
                 {
-                    Color pixel = vertical ? image.GetPixel(i, 50) : image.GetPixel(50, i);
-                    Color best = vertical ? image.GetPixel(darkest, 50) : image.GetPixel(50, darkest);
-                    if (pixel.GetBrightness() < best.GetBrightness()) { darkest = i; }
+                    float brightness = (vertical ? image.GetPixel(i, 50) : image.GetPixel(50, i)).GetBrightness();
+                    if (brightness < least) { least = brightness; darkest = i; }
                 }
                 Assert.InRange(darkest, 49, 51);
             }
