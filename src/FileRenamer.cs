@@ -120,14 +120,15 @@ namespace File_Processor
             DateTime validDateTaken = DateTime.Parse("1900-01-01 00:00:00.000");
             try
             {
-                ExifReader reader = new ExifReader(filePath);
-                DateTime datePictureTaken;
-                if (reader.GetTagValue(ExifTags.DateTimeDigitized, out datePictureTaken))
-
+                using (ExifReader reader = new ExifReader(filePath))
                 {
-                    validDateTaken = datePictureTaken;
+                    DateTime datePictureTaken;
+                    if (reader.GetTagValue(ExifTags.DateTimeDigitized, out datePictureTaken))
+
+                    {
+                        validDateTaken = datePictureTaken;
+                    }
                 }
-                reader.Dispose();
             }
             catch { }
             if (validDateTaken == DateTime.Parse("1900-01-01 00:00:00.000"))

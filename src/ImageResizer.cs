@@ -142,6 +142,7 @@ namespace File_Processor
                     {
                         g.DrawImage(WaterMark, 0, 0, WaterMark.Width, WaterMark.Height);
                     }
+                    WaterMark.Dispose();
 
                 }
                     
@@ -158,9 +159,9 @@ namespace File_Processor
                     ImageCodecInfo[] info = ImageCodecInfo.GetImageEncoders();
                     EncoderParameters encParams = new EncoderParameters(1);
                     encParams.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L);
-                    // The encoder is picked by index in the installed encoder list, not by the
-                    // source format, so the output format does not follow the input file's type.
-                    Output_file.Save(savePath, info[1], encParams);
+                    // The encoder follows the source format; a format without an encoder is saved
+                    // with the second installed encoder, JPEG.
+                    Output_file.Save(savePath, Array.Find(info, codec => codec.FormatID == original_imgFormat.Guid) ?? info[1], encParams);
                 }
                 Output_file.Dispose();
             }

@@ -22,7 +22,7 @@ namespace File_Processor
             {
                 if (args[i].Equals("-path") && args.Length > i + 1)
                 {
-                    path=args[i + 1];
+                    path=Path.GetFullPath(args[i + 1]).TrimEnd(Path.DirectorySeparatorChar);
                 }
             }
             for (int i = 0; i < args.Length; i++)
@@ -42,7 +42,7 @@ namespace File_Processor
                 }
                 else if (args[i].Equals("-out_path") && args.Length > i + 1)
                 {
-                    // Output is mirrored under -out_path by cutting the -path prefix off each
+                    // Output is mirrored under -out_path by cutting the full -path prefix off each
                     // file's directory, so this relies on files lying under -path.
                     out_path = args[i + 1] + Path.DirectorySeparatorChar;
                 }

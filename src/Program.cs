@@ -43,7 +43,7 @@ namespace File_Processor
                 {
                     pause_at_complete = true;
                 }
-                else if (args[i].ToString().Length>3&&args[i].Substring(1, 2) == ":\\" && i - 1 > 0 && args[i - 1] != "-path" &&  args[i - 1] != "-out_path")
+                else if (args[i].ToString().Length>3&&args[i].Substring(1, 2) == ":\\" && i - 1 >= 0 && args[i - 1] != "-path" &&  args[i - 1] != "-out_path")
                 {
                     /* add to specific file processing array */
                     arg_files.Add(args[i]);
@@ -117,9 +117,11 @@ namespace File_Processor
             Console.WriteLine("Processing Specified Files:");
             foreach (string specific_file in arg_files)
             {
-                
-                process(new FileInfo(specific_file), args);
-
+                try
+                {
+                    process(new FileInfo(specific_file), args);
+                }
+                catch { Console.WriteLine("Processing Failed: " + specific_file); }
             }
             Console.WriteLine("~~~ ~~~ ~~~ \n");
             

@@ -32,15 +32,15 @@ namespace File_Processor
 
             for (int i = 0; i < args.Length; i++)
             {
-                if (args[i].Equals("-bucket"))
+                if (args[i].Equals("-bucket") && (args.Length > i + 1))
                 {
                     BucketName = args[i + 1];
                 }
-                else if (args[i].Equals("-AWSAccessKey"))
+                else if (args[i].Equals("-AWSAccessKey") && (args.Length > i + 1))
                 {
                     AWSAccessKey = args[i + 1];
                 }
-                else if (args[i].Equals("-AWSSecretKey"))
+                else if (args[i].Equals("-AWSSecretKey") && (args.Length > i + 1))
                 {
                     AWSSecretKey = args[i + 1];
                 }
@@ -190,7 +190,7 @@ namespace File_Processor
         /// </summary>
         private string GetMD5HashFromFile(string fileName)
         {
-            FileStream file = new FileStream(fileName, FileMode.Open);
+            FileStream file = new FileStream(fileName, FileMode.Open, FileAccess.Read);
             MD5 md5 = new MD5CryptoServiceProvider();
             byte[] retVal = md5.ComputeHash(file);
             file.Close();

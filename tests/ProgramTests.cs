@@ -48,8 +48,9 @@ namespace File_Processor.Tests
             // A name of the form X:\name is, on this system, a file of that literal name in the working folder.
             string working = Exe.TempFolder();
             Exe.Write(working, "C:\\named.txt", "named");
-            string output = Exe.Run(working, "-path", folder, "-subfolders", "-zip", "C:\\named.txt");
+            string output = Exe.Run(working, "-path", folder, "-subfolders", "-zip", "C:\\named.txt", "C:\\missing.txt");
             Assert.True(File.Exists(Path.Combine(working, "C:\\named.txt.zip")));
+            Assert.Contains("Processing Failed: C:\\missing.txt", output);
             Assert.True(output.IndexOf("C:\\named.txt") < output.IndexOf("Processing Folder"));
             Assert.True(File.Exists(inner + ".zip"));
         }

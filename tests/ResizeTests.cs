@@ -34,17 +34,20 @@ namespace File_Processor.Tests
             string sub = Directory.CreateDirectory(Path.Combine(folder, "sub")).FullName;
             SaveImage(Path.Combine(folder, "a.jpg"), 400, 300, Color.White);
             SaveImage(Path.Combine(sub, "b.jpg"), 400, 300, Color.White);
+            using (var png = new Bitmap(400, 300)) { png.Save(Path.Combine(folder, "c.png"), ImageFormat.Png); }
 
             Exe.Run(folder, "-path", folder, "-subfolders", "-resize", "-width", "100", "-height", "100", "-method", "fit");
             AssertJpeg(Path.Combine(folder, "resized", "a.jpg"), 100, 75);
             AssertJpeg(Path.Combine(sub, "resized", "b.jpg"), 100, 75);
             Assert.False(Directory.Exists(Path.Combine(folder, "resized", "resized")));
+            using (Image png = Image.FromFile(Path.Combine(folder, "resized", "c.png"))) { Assert.Equal(ImageFormat.Png, png.RawFormat); }
 
             Exe.Run(folder, "-path", folder, "-resize", "-width", "200", "-out_folder", "small");
             AssertJpeg(Path.Combine(folder, "small", "a.jpg"), 200, 150);
 
             string outPath = Exe.TempFolder();
-            Exe.Run(folder, "-path", folder, "-subfolders", "-resize", "-height", "30", "-method", "crop", "-out_path", outPath);
+            // A relative -path, here with a trailing separator, is mirrored from the folder itself.
+            Exe.Run(Path.GetDirectoryName(folder), "-path", Path.GetFileName(folder) + Path.DirectorySeparatorChar, "-subfolders", "-resize", "-height", "30", "-method", "crop", "-out_path", outPath);
             AssertJpeg(Path.Combine(outPath, "a.jpg"), 40, 30);
             AssertJpeg(Path.Combine(outPath, "sub", "b.jpg"), 40, 30);
         }
