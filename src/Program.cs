@@ -70,8 +70,8 @@ namespace File_Processor
                     }
                     else if (args[i].Equals("-s3"))
                     {
-                        S3Wrapper processZip = new S3Wrapper(args);
-                        ProcessRequest(path, subfolders, new ProcessFileDelegate(processZip.PutObject), args);
+                        S3Wrapper processS3 = new S3Wrapper(args);
+                        ProcessRequest(path, subfolders, new ProcessFileDelegate(processS3.PutObject), args);
                     }
                     else if (args[i].ToString().Equals("-renameToDateTaken"))
                     {
