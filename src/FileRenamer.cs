@@ -22,11 +22,11 @@ namespace File_Processor
         {
           for (int i = 0; i < args.Length; i++)
             {
-                if (args[i].ToString().Equals("-silent"))
+                if (args[i].Equals("-silent"))
                 {
                     silentMode = true;
                 }
-                else if (args[i].ToString().Equals("-test"))
+                else if (args[i].Equals("-test"))
                 {
                     testMode = true;
                 }

@@ -43,7 +43,7 @@ namespace File_Processor
                 {
                     pause_at_complete = true;
                 }
-                else if (args[i].ToString().Length>3&&args[i].Substring(1, 2) == ":\\" && i - 1 >= 0 && args[i - 1] != "-path" &&  args[i - 1] != "-out_path")
+                else if (args[i].Length>3&&args[i].Substring(1, 2) == ":\\" && i - 1 >= 0 && args[i - 1] != "-path" &&  args[i - 1] != "-out_path")
                 {
                     /* add to specific file processing array */
                     arg_files.Add(args[i]);
@@ -73,7 +73,7 @@ namespace File_Processor
                         S3Wrapper processS3 = new S3Wrapper(args);
                         ProcessRequest(path, subfolders, new ProcessFileDelegate(processS3.PutObject), args);
                     }
-                    else if (args[i].ToString().Equals("-renameToDateTaken"))
+                    else if (args[i].Equals("-renameToDateTaken"))
                     {
                         FileRenamer processFileRenamer = new FileRenamer(args);
                         ProcessRequest(path, subfolders, new ProcessFileDelegate(processFileRenamer.RenameFileByDateTaken), args);
