@@ -131,20 +131,20 @@ namespace File_Processor
 
         private static void ProcessFolder(string path, bool subfolders, ProcessFileDelegate process, string[] args)
         {
-            DirectoryInfo files = new DirectoryInfo(path);
-            FileInfo[] file = files.GetFiles();
+            DirectoryInfo folder = new DirectoryInfo(path);
+            FileInfo[] files = folder.GetFiles();
             // Listed before the files are processed, so folders the operation creates are not walked.
-            DirectoryInfo[] folders = files.GetDirectories();
+            DirectoryInfo[] folders = folder.GetDirectories();
             Console.WriteLine("Processing Folder: " + path);
-            Console.WriteLine(file.Length + " files");
+            Console.WriteLine(files.Length + " files");
             Console.WriteLine("~~~ ~~~ ~~~ \n");
-            for (int i = 0; i < file.Length; i++)
+            for (int i = 0; i < files.Length; i++)
             {
                 try
                 {
-                    process(file[i], args);
+                    process(files[i], args);
                 }
-                catch { Console.WriteLine("Processing Failed: " + file[i].Name); }
+                catch { Console.WriteLine("Processing Failed: " + files[i].Name); }
             }
             // Subfolders are walked depth-first after the folder's own files.
             if (subfolders)
