@@ -159,9 +159,9 @@ namespace File_Processor
         /// <summary>
         /// Two-digit padding for values 0 to 99, e.g. 7 becomes "07" and 12 stays "12".
         /// </summary>
-        private static string zeroPadding(int vlu)
+        private static string zeroPadding(int value)
         {
-            string result = "0" + vlu;
+            string result = "0" + value;
             if (result.Length > 2) { result = result.Substring(1); }
             return result;
         }
