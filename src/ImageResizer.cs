@@ -65,8 +65,7 @@ namespace File_Processor
                             // its middle lands in the box; e.g. TempHeight 400 and newHeight 300
                             // give myY -50.
                             int myY = -((TempHeight - newHeight) / 2);
-                            int myHeight = TempHeight;
-                            CropBox = new System.Drawing.Rectangle(0, myY, newWidth, myHeight);
+                            CropBox = new System.Drawing.Rectangle(0, myY, newWidth, TempHeight);
 
                         }
                         if (ResizeMethod == "crop")
@@ -81,8 +80,7 @@ namespace File_Processor
                         if (ResizeMethod == "crop-center")
                         {
                             int myX = -((TempWidth - newWidth) / 2);
-                            int myWidth = TempWidth;
-                            CropBox = new System.Drawing.Rectangle(myX, 0, myWidth, newHeight);
+                            CropBox = new System.Drawing.Rectangle(myX, 0, TempWidth, newHeight);
                         }
                         if (ResizeMethod == "crop")
                         {
